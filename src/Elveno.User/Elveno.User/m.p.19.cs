@@ -89,16 +89,8 @@ namespace Elveno.User
 		public static object Thunk(string fname, int fptr_high, int fptr_low, int retType, int[] argType, string[] errTbl)
 		{
 			int num = argType.Length;
-			int num2;
+			long num2 = ((long) fptr_high << 32) | (uint) fptr_low;
 			bool flag = Function.InOrOutArgs(argType);
-			if (fptr_low < 0)
-			{
-				num2 = fptr_low - 1;
-			}
-			else
-			{
-				num2 = fptr_low;
-			}
 
 			switch (num - 1)
 			{
