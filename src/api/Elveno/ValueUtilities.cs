@@ -74,12 +74,12 @@ public partial struct ValueUtilities
     [return: MarshalAs(UnmanagedType.U1)]
     public unsafe static bool IsCharValue(object v, sbyte* ret)
     {
-        string text = null;
-        if (!IsStringValue(v, ref text) || text.Length != 1)
+        char c;
+        if (!IsWideCharValue(v, &c))
             return false;
         if (ret != null)
         {
-            *ret = (sbyte)text[0];
+            *ret = (sbyte)c;
         }
 
         return true;
