@@ -1,10 +1,5 @@
 using System;
-using System.Runtime.CompilerServices;
-using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
-using System.Security;
-using System.Security.Permissions;
-using System.Runtime;
 using Mcd;
 using Mpl.Run;
 
