@@ -10,20 +10,20 @@ namespace std
 	{
 		public static unsafe void CopyFrom(NativeString* ret, NativeString* _Right)
 		{
-			*(int*)((long) ret + 20L) = 15;
-			*(int*)((long) ret + 16L) = 0;
+			*(int*)((byte*) ret + 20) = 15;
+			*(int*)((byte*) ret + 16) = 0;
 			*(sbyte*) ret = 0;
 			NativeCode.AssignString(ret, _Right, 0u, uint.MaxValue);
 		}
 
 		public static unsafe void Release(NativeString* @this)
 		{
-			if (16u <= (uint) *(int*)((long) @this + 20L))
+			if (16u <= *(uint*)((byte*) @this + 20))
 			{
 				NativeCode.Delete(*(int*) @this);
 			}
-			*(int*)((long) @this + 20L) = 15;
-			*(int*)((long) @this + 16L) = 0;
+			*(int*)((byte*) @this + 20) = 15;
+			*(int*)((byte*) @this + 16) = 0;
 			*(sbyte*) @this = 0;
 		}
 	}
@@ -71,8 +71,7 @@ namespace Elveno.User
 
 		public static object function_register(string fname, string dllname, Mpl.Run.Function f, MatVal reg)
 		{
-			string fname2 = string.Format("[{0}]{1}", dllname, fname);
-			f.Name = fname2;
+			f.Name = string.Format("[{0}]{1}", dllname, fname);
 			int rows = reg.Rows;
 			reg.extend_2(rows, 2);
 			reg.set_ptrs_2(rows, 0, new StrVal(dllname));
@@ -204,14 +203,14 @@ namespace Elveno.User
 		{
 			if (errcode != 0u)
 			{
-				uint errcode2 = errcode >> 16;
+				uint param = errcode >> 16;
 				uint num = errcode & 65535u;
 				string[] errmsg = this.m_errmsg;
 				if (errmsg != null && (num - 1u < (uint) errmsg.Length))
 				{
-					AppException.Raise(errmsg[(int) num - 1], errcode2);
+					AppException.Raise(errmsg[(int) num - 1], param);
 				}
-				AppException.Raise("unknown error", errcode2);
+				AppException.Raise("unknown error", param);
 			}
 		}
 
@@ -303,8 +302,7 @@ internal class PinnedArrayMemory
 		this.m_handles = array2;
 		for (int j = num2; j < num; j++)
 		{
-			GCHandle value = GCHandle.Alloc(null, GCHandleType.Pinned);
-			this.m_handles[j].m_handle = value;
+			this.m_handles[j].m_handle = GCHandle.Alloc(null, GCHandleType.Pinned);
 		}
 	}
 
@@ -364,20 +362,20 @@ namespace Elveno
 	{
 		public static unsafe object UnMarshal(ImcAllocator* a, void* value)
 		{
-			if ((*(int*)((long) value + 4L) & 2147221504) != 2146697216)
+			if ((*(int*)((byte*) value + 4) & 2147221504) != 2146697216)
 			{
-				return new NumVal(*(double*) value, *(double*)((long) value + 8L));
+				return new NumVal(*(double*) value, *(double*)((byte*) value + 8));
 			}
-			int num = *(int*)((long) value + 8L);
-			int num2 = *(int*)((long) value + 12L);
+			int num = *(int*)((byte*) value + 8);
+			int num2 = *(int*)((byte*) value + 12);
 			int num3 = *(int*) value;
 			uint count = (uint)(num3 * num2);
-			double[] re = NativeCode.ReadDoubles(NativeCode.GetMemory(*(int*)((long) a + 108L)), *(int*)((long) value + 16L), count);
-			uint addr = (uint)(*(int*)((long) value + 20L));
+			double[] re = NativeCode.ReadDoubles(NativeCode.GetMemory(*(int*)((byte*) a + 108)), *(int*)((byte*) value + 16), count);
+			uint addr = *(uint*)((byte*) value + 20);
 			double[] im;
 			if (addr != 0u)
 			{
-				im = NativeCode.ReadDoubles(NativeCode.GetMemory(*(int*)((long) a + 108L)), addr, count);
+				im = NativeCode.ReadDoubles(NativeCode.GetMemory(*(int*)((byte*) a + 108)), addr, count);
 			}
 			else
 			{
