@@ -274,7 +274,7 @@ public partial struct ValueUtilities
     public unsafe static bool is_wchar(object v, predicate_wchar p, char* ret)
     {
         bool flag;
-        if (IsWideCharValue(v, ret) && p((char)(*(ushort*)ret)))
+        if (IsWideCharValue(v, ret) && p(*ret))
         {
             flag = true;
         }
@@ -920,7 +920,7 @@ public partial struct ValueUtilities
     public unsafe static bool is_pint(object v, predicate_pint p, uint* ret)
     {
         bool flag;
-        if (IsPositiveIntValue(v, ret) && p((uint)(*(int*)ret)))
+        if (IsPositiveIntValue(v, ret) && p(*ret))
         {
             flag = true;
         }
@@ -940,7 +940,7 @@ public partial struct ValueUtilities
     public unsafe static bool is_nint(object v, predicate_nint p, uint* ret)
     {
         bool flag;
-        if (IsNegativeIntValue(v, ret) && p((uint)(*(int*)ret)))
+        if (IsNegativeIntValue(v, ret) && p(*ret))
         {
             flag = true;
         }
@@ -960,7 +960,7 @@ public partial struct ValueUtilities
     public unsafe static bool is_npint(object v, predicate_npint p, uint* ret)
     {
         bool flag;
-        if (IsNonPositiveIntValue(v, ret) && p((uint)(*(int*)ret)))
+        if (IsNonPositiveIntValue(v, ret) && p(*ret))
         {
             flag = true;
         }
@@ -980,7 +980,7 @@ public partial struct ValueUtilities
     public unsafe static bool is_nnint(object v, predicate_nnint p, uint* ret)
     {
         bool flag;
-        if (IsNonNegativeIntValue(v, ret) && p((uint)(*(int*)ret)))
+        if (IsNonNegativeIntValue(v, ret) && p(*ret))
         {
             flag = true;
         }
