@@ -199,12 +199,10 @@ public partial struct ValueUtilities
     public unsafe static bool IsInt(object v, predicate_int p, int* ret)
     {
         bool flag;
-        byte b;
         flag = false;
         if (v != null)
         {
-            b = ((Mcd.DimVal)v).isInt(ret) ? ((byte)1) : ((byte)0);
-            if (b != 0 && p(*ret))
+            if (((Mcd.DimVal)v).isInt(ret) && p(*ret))
             {
                 flag = true;
             }
@@ -217,9 +215,7 @@ public partial struct ValueUtilities
     public unsafe static bool IsInt(object v, int* ret)
     {
         bool flag;
-        byte b;
-        b = ((v == null) ? ((byte)0) : (((Mcd.DimVal)v).isInt(ret) ? ((byte)1) : ((byte)0)));
-        flag = b != 0;
+        flag = v != null && ((Mcd.DimVal)v).isInt(ret);
         return flag;
     }
 
@@ -228,9 +224,7 @@ public partial struct ValueUtilities
     public unsafe static bool IsInt(object v)
     {
         bool flag;
-        byte b;
-        b = ((v == null) ? ((byte)0) : (((Mcd.DimVal)v).isInt(null) ? ((byte)1) : ((byte)0)));
-        flag = b != 0;
+        flag = v != null && ((Mcd.DimVal)v).isInt(null);
         return flag;
     }
 
@@ -366,14 +360,12 @@ public partial struct ValueUtilities
     public static bool is_vector(object v)
     {
         bool b;
-        byte b2;
         Mcd.MatVal v2 = v as Mcd.MatVal;
 
         if ((object)v2 == null)
-            b2 = 0;
-        else b2 = (v2.Cols == 1) ? (byte)1 : (byte)0;
+            b = false;
+        else b = v2.Cols == 1;
 
-        b = b2 != 0;
         return b;
     }
 
@@ -426,12 +418,10 @@ public partial struct ValueUtilities
     public static bool is_ivector(object v)
     {
         bool b;
-        byte b2;
         Mcd.MatVal m = null;
         if (!IsIntegerMatrixValue(v, ref m))
-            b2 = 0;
-        else b2 = (m.Cols == 1) ? (byte)1 : (byte)0;
-        b = b2 != 0;
+            b = false;
+        else b = m.Cols == 1;
         return b;
     }
 
@@ -841,15 +831,10 @@ public partial struct ValueUtilities
     {
         bool b;
         double num;
-        byte b2;
         if ((v != null) && (((Mcd.DimVal)v).IsReal != 0))
         {
             num = ((Mcd.DimVal)v).asReal();
-            if (!(num > 0.0))
-                b2 = 0;
-            else
-                b2 = 1;
-            b = b2 != 0;
+            b = num > 0.0;
         }
         else b = false;
         return b;
@@ -862,15 +847,10 @@ public partial struct ValueUtilities
     {
         bool b;
         double num;
-        byte b2;
         if ((v != null) && (((Mcd.DimVal)v).IsReal != 0))
         {
             num = ((Mcd.DimVal)v).asReal();
-            if (!(num < 0.0))
-                b2 = 0;
-            else
-                b2 = 1;
-            b = b2 != 0;
+            b = num < 0.0;
         }
         else b = false;
         return b;
@@ -881,15 +861,10 @@ public partial struct ValueUtilities
     {
         bool b;
         double num;
-        byte b2;
         if ((v != null) && (((Mcd.DimVal)v).IsReal != 0))
         {
             num = ((Mcd.DimVal)v).asReal();
-            if (!(num <= 0.0))
-                b2 = 0;
-            else
-                b2 = 1;
-            b = b2 != 0;
+            b = num <= 0.0;
         }
         else b = false;
         return b;
@@ -900,15 +875,10 @@ public partial struct ValueUtilities
     {
         bool b;
         double num;
-        byte b2;
         if ((v != null) && (((Mcd.DimVal)v).IsReal != 0))
         {
             num = ((Mcd.DimVal)v).asReal();
-            if (!(num >= 0.0))
-                b2 = 0;
-            else
-                b2 = 1;
-            b = b2 != 0;
+            b = num >= 0.0;
         }
         else b = false;
         return b;
