@@ -125,12 +125,12 @@ public partial struct ValueUtilities
     public unsafe static bool is_real(object v, double* ret)
     {
         bool b;
-        if (((v == null) ? false : (((Mcd.DimVal)v).IsReal == 0 ? false : true)) && ret != null)
+        if (v != null && ((Mcd.DimVal)v).IsReal != 0 && ret != null)
         {
             *ret = ((Mcd.DimVal)v).asReal();
         }
 
-        b = ((v == null) ? false : (((Mcd.DimVal)v).IsReal == 0 ? false : true));
+        b = (v != null && ((Mcd.DimVal)v).IsReal != 0);
         return b;
     }
 
@@ -138,7 +138,7 @@ public partial struct ValueUtilities
     public static bool is_real(object v)
     {
         bool b;
-        b = ((v == null) ? false : (((Mcd.DimVal)v).IsReal == 0 ? false : true));
+        b = (v != null && ((Mcd.DimVal)v).IsReal != 0);
         return b;
     }
 
