@@ -278,23 +278,15 @@ namespace Elveno.User
 
 internal class PinnedArrayMemory
 {
-	public PinnedArrayMemory.handle[] m_handles;
+	public handle[] m_handles;
 	public int m_index = -1;
 
 	public void alloc_handles(int min_handles)
 	{
 		int num = min_handles + 8;
-		PinnedArrayMemory.handle[] array2 = new PinnedArrayMemory.handle[num];
-		PinnedArrayMemory.handle[] array = this.m_handles;
-		int num2;
-		if (array != null)
-		{
-			num2 = array.Length;
-		}
-		else
-		{
-			num2 = 0;
-		}
+		handle[] array2 = new handle[num];
+		handle[] array = this.m_handles;
+		int num2 = (array != null) ? array.Length : 0;
 		for (int i = 0; i < num2; i++)
 		{
 			array2[i] = this.m_handles[i];
@@ -308,16 +300,8 @@ internal class PinnedArrayMemory
 
 	public void free_handles()
 	{
-		PinnedArrayMemory.handle[] array = this.m_handles;
-		int num;
-		if (array != null)
-		{
-			num = array.Length;
-		}
-		else
-		{
-			num = 0;
-		}
+		handle[] array = this.m_handles;
+		int num = (array != null) ? array.Length : 0;
 		for (int i = 0; i < num; i++)
 		{
 			this.m_handles[i].m_handle.Target = null;
@@ -328,7 +312,7 @@ internal class PinnedArrayMemory
 
 	public unsafe double[] lookup(double* addr)
 	{
-		PinnedArrayMemory.handle[] array = this.m_handles;
+		handle[] array = this.m_handles;
 		if (array == null)
 		{
 			return null;
